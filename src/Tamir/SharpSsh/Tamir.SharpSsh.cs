@@ -1,0 +1,50 @@
+namespace Tamir.SharpSsh
+{
+	public class Ftp 
+	{
+		/// <summary>
+		/// Ftp
+		/// </summary>
+		private static Sftp _sftp;
+		/// <summary>
+		/// Ftp
+		/// </summary>
+		public static Sftp Sftp
+		{
+			get
+			{
+                string setSftpPort = "";
+                try
+                {
+                   // A missing SftpPort key throws here, and the catch below falls back to port
+                   // 81.
+                   setSftpPort = System.Configuration.ConfigurationManager.AppSettings["SftpPort"].Trim();
+
+                }
+                catch
+                {
+                    setSftpPort = "81";
+                }
+                // The port is set before the session is built; a non-numeric setting throws here.
+                Sftp.SetSftpPort(System.Convert.ToInt32(setSftpPort));
+                // Every read makes a new session, replacing the one Close acts on.
+                _sftp = new Sftp(Client.Pub.ServiceProxyFactoryLib.ProxyBinding.CurIpAdress, Client.Pub.GetUserInfo.GetCurUserInfo.SFTPUSER, Client.Pub.GetUserInfo.GetCurUserInfo.SFTPPWD);
+                if (!_sftp.Connected)
+					_sftp.Connect();
+				return _sftp;
+			}
+		}
+		/// <summary>
+		/// Close
+		/// </summary>
+		public static void Close()
+		{
+			_sftp.Cancel();
+			_sftp.Close();
+		}
+
+		public Ftp()
+		{
+		}
+    }
+}
