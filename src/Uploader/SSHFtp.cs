@@ -44,7 +44,7 @@ namespace Uploader
         public void Upload(string file, string dstFile)
         {
             lastProgressPer = 0;
-            // Sftp is built from host, user and password only, so m_port is never passed on here.
+            Sftp.SetSftpPort(m_port);
             Sftp sftp = new Sftp(m_host, m_user, m_pwd);
             sftp.OnTransferProgress += new FileTransferEvent(Program_OnTransferProgress);
             sftp.Connect();
@@ -59,6 +59,7 @@ namespace Uploader
         public void Upload(List<string> fileList, string dstFile)
         {
             lastProgressPer = 0;
+            Sftp.SetSftpPort(m_port);
             Sftp sftp = new Sftp(m_host, m_user, m_pwd);
             sftp.OnTransferProgress += new FileTransferEvent(Program_OnTransferProgress);
             sftp.Connect();
@@ -103,6 +104,7 @@ namespace Uploader
             if (isDir)
             {
                 lastProgressPer = 0;
+                Sftp.SetSftpPort(m_port);
                 Sftp sftp = new Sftp(m_host, m_user, m_pwd);
                 sftp.OnTransferProgress += new FileTransferEvent(Program_OnTransferProgress);
 
@@ -176,6 +178,7 @@ namespace Uploader
         public void Upload(string file)
         {
             lastProgressPer = 0;
+            Sftp.SetSftpPort(m_port);
             Sftp sftp = new Sftp(m_host, m_user, m_pwd);
             sftp.OnTransferProgress += new FileTransferEvent(Program_OnTransferProgress);
             sftp.Connect();

@@ -8,4 +8,9 @@ namespace Tamir.SharpSsh
 	/// A delegate to handle specific I/O exceptions
 	/// </summary>
 	public delegate void IoExceptionEvent(Object Tag);
+
+	/// <summary>
+	/// Raised as a transfer's bytes go
+	/// </summary>
+	public delegate void FileTransferEvent(string src, string dst, long transferredBytes, long totalBytes, string message);
 }
