@@ -10,7 +10,6 @@ namespace Tamir.SharpSsh
 		string m_user;
 		string m_password;
 		jsch.Session m_session;
-		jsch.Channel m_channel;
 		jsch.ChannelSftp m_sftp;
 		string m_src;
 		string m_dst;
@@ -44,14 +43,13 @@ namespace Tamir.SharpSsh
 			ui.setPassword(m_password);
 			m_session.setUserInfo(ui);
 			m_session.connect();
-			m_channel = m_session.openChannel("sftp");
-			m_channel.connect();
-			m_sftp = (jsch.ChannelSftp)m_channel;
+			m_sftp = (jsch.ChannelSftp)m_session.openChannel("sftp");
+			m_sftp.connect();
 		}
 
 		public void Close()
 		{
-			m_channel.disconnect();
+			m_sftp.disconnect();
 			m_session.disconnect();
 		}
 
