@@ -1,7 +1,6 @@
 // Example caller of the library: does the calling program's part (log4net on the console, the
 // signed-in user for Ftp), runs the job its arguments name and prints what the job returns.
 using System;
-using System.Collections;
 using System.Linq;
 using Client.Pub;
 using Client.Pub.ServiceProxyFactoryLib;
@@ -47,7 +46,7 @@ class Program
                 else if (a[0] == "get")
                     result = update.Get(a[4], a[5]);
                 else
-                    result = string.Join("\n", (update.GetFileList(a[4], a[5]) ?? new ArrayList()).ToArray());
+                    result = string.Join("\n", update.GetFileList(a[4], a[5]).ToArray());
                 update.Disconnect();
                 return result;
             case "upload": new SSHFtp(a[1], a[2], a[3]).Upload(a[4], a[5]); return "uploaded";

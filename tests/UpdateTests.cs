@@ -77,14 +77,21 @@ public class UpdateTests
             Assert.Equal("version=2.0.0.0,path=./app.dll", File.ReadAllText(locPath + "version"));
     }
 
-    [Fact]
-    public void UpdateDllFetchesEveryFileOfAFolder()
+    // A folder counts as fetched only when every file came; a missing local or remote folder fails it.
+    [Theory]
+    [InlineData("./lib/", "lib/keep", 1)]
+    [InlineData("./lib/", "other", 0)]
+    [InlineData("./none/", "none/keep", 0)]
+    public void UpdateDllFetchesEveryFileOfAFolder(string path, string localFile, int expected)
     {
-        string serPath = Dir(Home, "version", "version=2.0.0.0,path=./lib/", "lib/a.dll", "A", "lib/b.dll", "B");
-        string locPath = Dir(Path.GetTempPath(), "lib/keep", "");
-        Assert.Equal(1, new Update().update_dll(Host, User, Password, serPath, locPath));
-        Assert.Equal("A", File.ReadAllText(locPath + "lib/a.dll"));
-        Assert.Equal("B", File.ReadAllText(locPath + "lib/b.dll"));
+        string serPath = Dir(Home, "version", "version=2.0.0.0,path=" + path, "lib/a.dll", "A", "lib/b.dll", "B");
+        string locPath = Dir(Path.GetTempPath(), localFile, "");
+        Assert.Equal(expected, new Update().update_dll(Host, User, Password, serPath, locPath));
+        if (expected == 1)
+        {
+            Assert.Equal("A", File.ReadAllText(locPath + "lib/a.dll"));
+            Assert.Equal("B", File.ReadAllText(locPath + "lib/b.dll"));
+        }
     }
 
     [Fact]

@@ -102,6 +102,7 @@ public class UploadTests
         string dst = NewRemoteDir();
         Sftp sftp = Ftp.Sftp;
         Assert.True(sftp.Connected);
+        Assert.Same(sftp, Ftp.Sftp);
         sftp.CheckDir(dst);
         sftp.Put(local + "f.txt", dst);
         Ftp.Close();

@@ -27,8 +27,9 @@ namespace Tamir.SharpSsh
                 }
                 // The port is set before the session is built; a non-numeric setting throws here.
                 Sftp.SetSftpPort(System.Convert.ToInt32(setSftpPort));
-                // Every read makes a new session, replacing the one Close acts on.
-                _sftp = new Sftp(Client.Pub.ServiceProxyFactoryLib.ProxyBinding.CurIpAdress, Client.Pub.GetUserInfo.GetCurUserInfo.SFTPUSER, Client.Pub.GetUserInfo.GetCurUserInfo.SFTPPWD);
+                // A read makes a new session only when none is connected, so reads share the one Close acts on.
+                if (_sftp == null || !_sftp.Connected)
+                    _sftp = new Sftp(Client.Pub.ServiceProxyFactoryLib.ProxyBinding.CurIpAdress, Client.Pub.GetUserInfo.GetCurUserInfo.SFTPUSER, Client.Pub.GetUserInfo.GetCurUserInfo.SFTPPWD);
                 if (!_sftp.Connected)
 					_sftp.Connect();
 				return _sftp;

@@ -49,7 +49,8 @@ namespace Tamir.SharpSsh
 					Directory.CreateDirectory(localPath + "update");
 				}
 				LogHelper.logger.Debug("Get Remote Version");
-				Get(remotePath + "/version", localPath + "update");
+				if (!Get(remotePath + "/version", localPath + "update"))
+					return -1;
 				Get("/upload/update/Area/Area.xml", localPath);
 				Get(remotePath + "/ReadMe.txt", localPath + "update");
 				LogHelper.logger.Debug("DONE");
@@ -195,7 +196,10 @@ namespace Tamir.SharpSsh
 						for (; index < alist.Count; index++)
 						{
 							if (Get(remotePath + target + "/" + alist[index].ToString(), localPath + target) == false)
+							{
 								ret = 0;
+								break;
+							}
 						}
 						if (index == alist.Count)
 							ret = 1;
@@ -243,7 +247,10 @@ namespace Tamir.SharpSsh
 				if (index2 > index)
 					version1 = source.Substring(index + 8, index2 - index - 8);
 				else
+				{
+					Disconnect();
 					return -1;
+				}
 
 				//读取远端 version 文件
 				StreamReader readerPath_temp = System.IO.File.OpenText(locPath + "temp\\version");
@@ -256,7 +263,10 @@ namespace Tamir.SharpSsh
 				if (index2 > index)
 					version2 = source_temp.Substring(index + 8, index2 - index - 8);
 				else
+				{
+					Disconnect();
 					return -1;
+				}
 
 				Version version2_num = new Version(version2);
 				Version version1_num = new Version(version1);
@@ -284,6 +294,7 @@ namespace Tamir.SharpSsh
 							if (Get(serPath + path + "/" + alist[k].ToString(), locPath + path) == false)
 							{
 								flag = 0;
+								break;
 							}
 						}
 						if (k == alist.Count)
@@ -319,6 +330,7 @@ namespace Tamir.SharpSsh
 						if (Get(serPath + path + "/" + alist[k].ToString(), locPath + path) == false)
 						{
 							flag = 0;
+							break;
 						}
 					}
 					if (k == alist.Count)
@@ -328,6 +340,7 @@ namespace Tamir.SharpSsh
 				}
 			}
 
+			Disconnect();
 			return flag;
 		}
 
@@ -433,9 +446,10 @@ namespace Tamir.SharpSsh
 
 				return FileList;
 			}
-			catch
+			catch (Exception ex)
 			{
-				return null;
+				LogHelper.logger.Error(ex);
+				return new ArrayList();
 			}
 		}
 
