@@ -11,7 +11,8 @@ if ! id sftpuser >/dev/null 2>&1; then
 	useradd -m -d /home/sftpuser -s /bin/sh sftpuser
 	echo sftpuser:sftppass | chpasswd
 fi
-if [ -f $dir/sshd.pid ] && kill -0 "$(cat $dir/sshd.pid)" 2>/dev/null; then
+up() { (exec 3<>/dev/tcp/127.0.0.1/2222) 2>/dev/null; }
+if up; then
 	exit 0
 fi
 mkdir -p $dir /run/sshd
@@ -23,4 +24,10 @@ PidFile $dir/sshd.pid
 PasswordAuthentication yes
 Subsystem sftp internal-sftp
 CONF
-/usr/sbin/sshd -f $dir/sshd_config
+/usr/sbin/sshd -f $dir/sshd_config -E $dir/sshd.log
+for i in $(seq 50); do
+	up && exit 0
+	sleep 0.1
+done
+echo "sshd is not answering on 127.0.0.1:2222" >&2; cat $dir/sshd.log >&2
+exit 1
