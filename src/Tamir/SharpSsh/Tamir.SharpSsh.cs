@@ -13,20 +13,20 @@ namespace Tamir.SharpSsh
 		{
 			get
 			{
-                string setSftpPort = "";
+                string sftpPort = "";
                 try
                 {
                    // A missing SftpPort key throws here, and the catch below falls back to port
                    // 81.
-                   setSftpPort = System.Configuration.ConfigurationManager.AppSettings["SftpPort"].Trim();
+                   sftpPort = System.Configuration.ConfigurationManager.AppSettings["SftpPort"].Trim();
 
                 }
                 catch
                 {
-                    setSftpPort = "81";
+                    sftpPort = "81";
                 }
                 // The port is set before the session is built; a non-numeric setting throws here.
-                Sftp.SetSftpPort(System.Convert.ToInt32(setSftpPort));
+                Sftp.SetSftpPort(System.Convert.ToInt32(sftpPort));
                 // A read makes a new session only when none is connected, so reads share the one Close acts on.
                 if (_sftp == null || !_sftp.Connected)
                     _sftp = new Sftp(Client.Pub.ServiceProxyFactoryLib.ProxyBinding.CurIpAdress, Client.Pub.GetUserInfo.GetCurUserInfo.SFTPUSER, Client.Pub.GetUserInfo.GetCurUserInfo.SFTPPWD);
