@@ -396,11 +396,7 @@ namespace Tamir.SharpSsh
 		{
 			try
 			{
-
-				java.String str_localPath = new java.String(localPath);
-				java.String str_remotePath = new java.String(remotePath);
-
-				m_sftp.put(str_localPath, str_remotePath);
+				m_sftp.put(localPath, remotePath);
 				return true;
 			}
 			catch
@@ -413,12 +409,10 @@ namespace Tamir.SharpSsh
 		{
 			try
 			{
-				java.String str_localPath = new java.String(localPath);
-				java.String str_remotePath = new java.String(remotePath);
-				LogHelper.logger.Debug(str_remotePath);
-				LogHelper.logger.Debug(str_localPath);
+				LogHelper.logger.Debug(remotePath);
+				LogHelper.logger.Debug(localPath);
 
-				m_sftp.get(str_remotePath, str_localPath);
+				m_sftp.get(remotePath, localPath);
 				return true;
 			}
 			catch (Exception ex)
@@ -432,7 +426,7 @@ namespace Tamir.SharpSsh
 		{
 			try
 			{
-				java.util.Vector vs = m_sftp.ls((java.String)remotePath);
+				java.util.Vector vs = m_sftp.ls(remotePath);
 
 				ArrayList FileList = new ArrayList();
 				foreach (Object obj in vs)
