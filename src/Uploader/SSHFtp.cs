@@ -27,15 +27,13 @@ namespace Uploader
         
         public SSHFtp(string host, string user, string pwd)
         {
-            string hostAndPort = host;
             // "host:port" splits on ':'; a non-numeric port makes int.Parse throw, and with no
             // colon the port stays 22.
-            string[] arr = hostAndPort.Split(':');
-            string hostVal = arr[0];
+            string[] arr = host.Split(':');
             int port = 22;
             if (arr.Length > 1)
                 port = int.Parse(arr[1]);
-            m_host = hostVal;
+            m_host = arr[0];
             m_user = user;
             m_pwd = pwd;
             m_port = port;
@@ -46,7 +44,7 @@ namespace Uploader
             lastProgressPer = 0;
             Sftp.SetSftpPort(m_port);
             Sftp sftp = new Sftp(m_host, m_user, m_pwd);
-            sftp.OnTransferProgress += new FileTransferEvent(Program_OnTransferProgress);
+            sftp.OnTransferProgress += new FileTransferEvent(sftp_OnTransferProgress);
             sftp.Connect();
             // The remote folder is checked or created before Put, so a missing target folder does
             // not fail the transfer.
@@ -61,7 +59,7 @@ namespace Uploader
             lastProgressPer = 0;
             Sftp.SetSftpPort(m_port);
             Sftp sftp = new Sftp(m_host, m_user, m_pwd);
-            sftp.OnTransferProgress += new FileTransferEvent(Program_OnTransferProgress);
+            sftp.OnTransferProgress += new FileTransferEvent(sftp_OnTransferProgress);
             sftp.Connect();
             sftp.CheckDir(dstFile);
             foreach (string item in fileList)
@@ -106,16 +104,16 @@ namespace Uploader
                 lastProgressPer = 0;
                 Sftp.SetSftpPort(m_port);
                 Sftp sftp = new Sftp(m_host, m_user, m_pwd);
-                sftp.OnTransferProgress += new FileTransferEvent(Program_OnTransferProgress);
+                sftp.OnTransferProgress += new FileTransferEvent(sftp_OnTransferProgress);
 
                 Dictionary<string, string> fileMsgDic;
-                List<string> lst = new List<string>();
-                List<string> lstDirect = ChangeDirOrCreate(dir, dstDir, out fileMsgDic, ref lst);
+                List<string> toBeCreateDirList = new List<string>();
+                ChangeDirOrCreate(dir, dstDir, out fileMsgDic, ref toBeCreateDirList);
 
                 sftp.Connect();
                 // Folders come parent-first from the recursive walk, so each CheckDir finds its
                 // parent already made.
-                foreach (string dstPath in lst)
+                foreach (string dstPath in toBeCreateDirList)
                 {
                     sftp.CheckDir(dstPath);
                 }
@@ -140,14 +138,14 @@ namespace Uploader
 
             // The root goes in first so its own files are listed too.
             lstDirect.Add(strPath);
-            DirectoryInfo root = null;
+            DirectoryInfo dirInfo = null;
             this.GetDirectorys(strPath, ref lstDirect);
             foreach (string s in lstDirect)
             {
                 try
                 {
-                    root = new DirectoryInfo(s);
-                    lstFiles.AddRange(root.GetFiles());
+                    dirInfo = new DirectoryInfo(s);
+                    lstFiles.AddRange(dirInfo.GetFiles());
                 }
                 catch
                 {
@@ -161,8 +159,8 @@ namespace Uploader
         {
             DirectoryInfo thisDir = new DirectoryInfo(strPath);
             // GetDirectories on the start folder is outside the try, so an unreadable root throws.
-            DirectoryInfo[] parentDir = thisDir.GetDirectories();
-            foreach (DirectoryInfo dr in parentDir)
+            DirectoryInfo[] subDirs = thisDir.GetDirectories();
+            foreach (DirectoryInfo dr in subDirs)
             {
                 try
                 {
@@ -180,12 +178,12 @@ namespace Uploader
             lastProgressPer = 0;
             Sftp.SetSftpPort(m_port);
             Sftp sftp = new Sftp(m_host, m_user, m_pwd);
-            sftp.OnTransferProgress += new FileTransferEvent(Program_OnTransferProgress);
+            sftp.OnTransferProgress += new FileTransferEvent(sftp_OnTransferProgress);
             sftp.Connect();
             sftp.Put(file);
             sftp.Close();
         }
-        void Program_OnTransferProgress(string src, string dst, long transferredBytes, long totalBytes, string message)
+        void sftp_OnTransferProgress(string src, string dst, long transferredBytes, long totalBytes, string message)
         {
         }
     }
