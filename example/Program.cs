@@ -1,5 +1,5 @@
 // Example caller of the library: does the calling program's part (log4net on the console, the
-// signed-in user for Ftp), runs the job its arguments name and prints what the job returns.
+// signed-in user for Ftp), runs the call its arguments name and prints what the call returns.
 using System;
 using System.Linq;
 using Client.Pub;

@@ -3,7 +3,7 @@ using System.IO;
 using Tamir.SharpSsh;
 using Xunit;
 
-// Jobs of Update against the local server that sftp-server.sh starts; remote files are laid by the
+// Calls of Update against the local server that sftp-server.sh starts; remote files are laid by the
 // test (run as root) straight into the account's home.
 public class UpdateTests
 {

@@ -5,7 +5,7 @@ using Uploader;
 using Xunit;
 using static UpdateTests;
 
-// Jobs of SSHFtp and Ftp against the local server; uploads go to new folders in the account's home.
+// Calls of SSHFtp and Ftp against the local server; uploads go to new folders in the account's home.
 public class UploadTests
 {
     static string NewRemoteDir()
